@@ -1,0 +1,962 @@
+using System;
+using System.Collections;
+using System.Text;
+using UnityEngine;
+
+[Serializable]
+public class MessagePack
+{
+    public MessagePack()
+    {
+        _bin2num = new Boo.Lang.Hash();
+        _num2bin = new Boo.Lang.Hash();
+        _buf = new UnityScript.Lang.Array();
+        _MAX_DEPTH = 512;
+    }
+
+    public virtual object pack(object data, bool toString)
+    {
+        _error = false;
+        UnityScript.Lang.Array array = new UnityScript.Lang.Array();
+        UnityScript.Lang.Array encoded = encode(array, data, 0);
+        object result;
+        if (_error)
+        {
+            result = null;
+        }
+        else
+        {
+            if (toString)
+            {
+                string text = encoded.Join(",");
+                result = text;
+            }
+            else
+            {
+                result = encoded;
+            }
+        }
+
+        return result;
+    }
+
+    public virtual object pack(object data)
+    {
+        return pack(data, false);
+    }
+
+    public virtual object unpack(object data)
+    {
+        object buffer;
+
+        if (UnityScript.Lang.UnityRuntimeServices.GetTypeOf(data).Name == "string")
+        {
+            buffer = toByteArray(data);
+        }
+        else
+        {
+            buffer = data;
+        }
+
+        if (!(buffer is UnityScript.Lang.Array))
+            buffer = Boo.Lang.Runtime.RuntimeServices.Coerce(buffer, typeof(UnityScript.Lang.Array));
+        _buf = (UnityScript.Lang.Array)buffer;
+        _idx = -1;
+        _error = false;
+        _decodeDepth = 0;
+        object decoded = decode(new object());
+        return _error ? null : decoded;
+    }
+
+    protected virtual UnityScript.Lang.Array encode(UnityScript.Lang.Array rv, object mix, int depth)
+    {
+        if (_debug)
+        {
+            Debug.Log("=====================\nstart encode");
+            Debug.Log("=====================");
+            Debug.Log(mix);
+        }
+
+        long count = 0L;
+        uint index = 0u;
+        uint length = 0u;
+        int code = 0;
+        int start = 0;
+        long high = 0L;
+        long low = 0L;
+        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(mix, null))
+        {
+            rv.push(0xC0);
+        }
+        else
+        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(mix, false))
+        {
+            rv.push(0xC2);
+        }
+        else
+        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(mix, true))
+        {
+            rv.push(0xC3);
+        }
+        else
+        {
+            Type type = UnityScript.Lang.UnityRuntimeServices.GetTypeOf(mix);
+            if (_debug)
+                Debug.Log("is array:" + type.IsArray);
+            if (type.IsArray)
+                return rv;
+
+            if (_debug)
+            {
+                Debug.Log("type detect:" + type.Name.ToLower());
+                Debug.Log(mix);
+            }
+
+            string text = type.Name.ToLower();
+            if (text == "int32" || text == "int64" || text == "long")
+            {
+                if (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) < 0L)
+                {
+                    if (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) >= -32L)
+                    {
+                        rv.push(224L + Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) + 32L);
+                    }
+                    else
+                    if (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) > -128L)
+                    {
+                        rv.push(0xD0, Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) + 256L);
+                    }
+                    else
+                    if (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) > -32768L)
+                    {
+                        mix = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) + 65536L;
+                        rv.push(0xD1, Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) >> 8, Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) & 0xFFL);
+                    }
+                    else
+                    if (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) > -2147483648L)
+                    {
+                        mix = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) + 4294967296L;
+                        rv.push(0xD2, moveRight(Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix), 24L), Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) >> 16 & 0xFFL, Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) >> 8 & 0xFFL, Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) & 0xFFL);
+                    }
+                    else
+                    {
+                        high = (long)Mathf.Floor((float)(Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) / 4294967296L));
+                        low = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) & 4294967295L;
+                        rv.push(0xD3, high >> 24 & 0xFFL, high >> 16 & 0xFFL, high >> 8 & 0xFFL, high & 0xFFL, low >> 24 & 0xFFL, low >> 16 & 0xFFL, low >> 8 & 0xFFL, low & 0xFFL);
+                    }
+                }
+                else
+                if (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) < 128L)
+                {
+                    rv.push(mix);
+                }
+                else
+                if (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) < 256L)
+                {
+                    rv.push(0xCC, mix);
+                }
+                else
+                if (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) < 65536L)
+                {
+                    rv.push(0xCD, Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) >> 8, Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) & 0xFFL);
+                }
+                else
+                if (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) < 4294967296L)
+                {
+                    rv.push(0xCE, moveRight(Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix), 24L), Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) >> 16 & 0xFFL, Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) >> 8 & 0xFFL, Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) & 0xFFL);
+                }
+                else
+                {
+                    high = (long)Mathf.Floor((float)(Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) / 4294967296L));
+                    low = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) & 4294967295L;
+                    rv.push(0xCF, moveRight(high, 24L) & 0xFFL, high >> 16 & 0xFFL, high >> 8 & 0xFFL, high & 0xFFL, low >> 24 & 0xFFL, low >> 16 & 0xFFL, low >> 8 & 0xFFL, low & 0xFFL);
+                }
+            }
+            else
+            if (text == "single" || text == "float" || text == "double")
+            {
+                encode(rv, System.Convert.ToString(mix), depth);
+            }
+            else
+            if (text == "string")
+            {
+                object stringValue = mix;
+                if (!(mix is string))
+                    stringValue = Boo.Lang.Runtime.RuntimeServices.Coerce(stringValue, typeof(string));
+                length = (uint)((string)stringValue).Length;
+                start = rv.length;
+                rv.push(0);
+                index = 0u;
+
+                while ((int)index < (int)length)
+                {
+                    object characters = mix;
+                    if (!(mix is string))
+                        characters = Boo.Lang.Runtime.RuntimeServices.Coerce(characters, typeof(string));
+                    code = ((string)characters)[(int)index];
+                    if (code < 128)
+                    {
+                        rv.push(code & 0x7F);
+                    }
+                    else
+                    if (code < 2048)
+                    {
+                        rv.push(code >> 6 & 0x1F | 0xC0, code & 0x3F | 0x80);
+                    }
+                    else
+                    if (code < 65536)
+                    {
+                        rv.push(code >> 12 & 0xF | 0xE0, code >> 6 & 0x3F | 0x80, code & 0x3F | 0x80);
+                    }
+
+                    index = (uint)((int)index + 1L);
+                }
+
+                count = rv.length - start - 1;
+                if (count < 32L)
+                {
+                    rv[start] = 0xA0L + count;
+                }
+                else
+                if (count < 65536L)
+                {
+                    rv.splice(start, 1, 0xDA, count >> 8, count & 0xFFL);
+                }
+                else
+                if (count < 4294967296L)
+                {
+                    rv.splice(start, 1, 0xDB, count >> 24, count >> 16 & 0xFFL, count >> 8 & 0xFFL, count & 0xFFL);
+                }
+            }
+            else
+            if (text == "hashtable" || text == "hash")
+            {
+                if ((depth = depth + 1) >= _MAX_DEPTH)
+                {
+                    _error = true;
+                    rv = new UnityScript.Lang.Array();
+                    return rv;
+                }
+
+                start = rv.length;
+                rv.push(0);
+                count = 0L;
+                if (_debug)
+                    Debug.Log(mix);
+                IEnumerator enumerator = UnityScript.Lang.UnityRuntimeServices.GetEnumerator(mix);
+                while (enumerator.MoveNext())
+                {
+                    object entry = enumerator.Current;
+                    count++;
+                    object key = ((DictionaryEntry)entry).Key;
+                    if (!(key is string))
+                        key = Boo.Lang.Runtime.RuntimeServices.Coerce(key, typeof(string));
+                    encode(rv, (string)key, depth);
+                    UnityScript.Lang.UnityRuntimeServices.Update(enumerator, entry);
+                    object value = ((DictionaryEntry)entry).Value;
+                    UnityScript.Lang.UnityRuntimeServices.Update(enumerator, entry);
+                    Type valueType = UnityScript.Lang.UnityRuntimeServices.GetTypeOf(value);
+                    if (_debug)
+                        Debug.Log("value type" + valueType.Name);
+                    if (valueType.IsArray)
+                    {
+                        object arrayValue = value;
+                        if (!(value is UnityScript.Lang.Array))
+                            arrayValue = Boo.Lang.Runtime.RuntimeServices.Coerce(arrayValue, typeof(UnityScript.Lang.Array));
+                        encode(rv, (UnityScript.Lang.Array)arrayValue, depth);
+                    }
+                    else
+                    {
+                        string valueTypeName = valueType.Name.ToLower();
+
+                        if (valueTypeName == "array")
+                        {
+                            object arrayValue = value;
+                            if (!(value is UnityScript.Lang.Array))
+                                arrayValue = Boo.Lang.Runtime.RuntimeServices.Coerce(arrayValue, typeof(UnityScript.Lang.Array));
+                            encode(rv, (UnityScript.Lang.Array)arrayValue, depth);
+                        }
+                        else
+                        if (valueTypeName == "string")
+                        {
+                            object stringValue = value;
+                            if (!(value is string))
+                                stringValue = Boo.Lang.Runtime.RuntimeServices.Coerce(stringValue, typeof(string));
+                            encode(rv, (string)stringValue, depth);
+                        }
+                        else
+                        if (valueTypeName == "int32" || valueTypeName == "int64")
+                        {
+                            encode(rv, Boo.Lang.Runtime.RuntimeServices.UnboxInt64(value), depth);
+                        }
+                        else
+                        if (valueTypeName == "single" || valueTypeName == "float")
+                        {
+                            encode(rv, Boo.Lang.Runtime.RuntimeServices.UnboxSingle(value), depth);
+                        }
+                        else
+                        if (valueTypeName == "double")
+                        {
+                            encode(rv, Boo.Lang.Runtime.RuntimeServices.UnboxDouble(value), depth);
+                        }
+                        else
+                        if (valueTypeName == "hashtable")
+                        {
+                            object tableValue = value;
+                            if (!(value is Hashtable))
+                                tableValue = Boo.Lang.Runtime.RuntimeServices.Coerce(tableValue, typeof(Hashtable));
+                            encode(rv, (Hashtable)tableValue, depth);
+                        }
+                        else
+                        if (valueTypeName == "hash")
+                        {
+                            object hashValue = value;
+                            if (!(value is Boo.Lang.Hash))
+                                hashValue = Boo.Lang.Runtime.RuntimeServices.Coerce(hashValue, typeof(Boo.Lang.Hash));
+                            encode(rv, (Boo.Lang.Hash)hashValue, depth);
+                        }
+                    }
+                }
+
+                if (count < 16L)
+                {
+                    rv[start] = 0x80L + count;
+                }
+                else
+                if (count < 65536L)
+                {
+                    rv.splice(start, 1, 0xDE, count >> 8, count & 0xFFL);
+                }
+                else
+                if (count < 4294967296L)
+                {
+                    rv.splice(start, 1, 0xDF, moveRight(count, 24L), count >> 16 & 0xFFL, count >> 8 & 0xFFL, count & 0xFFL);
+                }
+            }
+            else
+            if (text == "array")
+            {
+                if (_debug)
+                    Debug.Log("type array");
+                object list = mix;
+                if (!(mix is UnityScript.Lang.Array))
+                    list = Boo.Lang.Runtime.RuntimeServices.Coerce(list, typeof(UnityScript.Lang.Array));
+                count = ((UnityScript.Lang.Array)list).length;
+                if (count < 16L)
+                {
+                    rv.Push(0x90L + count);
+                }
+                else
+                if (count < 65536L)
+                {
+                    rv.Push(0xDC, count >> 8, count & 0xFFL);
+                }
+                else
+                if (count < 4294967296L)
+                {
+                    rv.Push(0xDD, count >> 24, count >> 16 & 0xFFL, count >> 8 & 0xFFL, count & 0xFFL);
+                }
+
+                index = 0u;
+                while ((int)index < count)
+                {
+                    object items = mix;
+                    if (!(mix is UnityScript.Lang.Array))
+                        items = Boo.Lang.Runtime.RuntimeServices.Coerce(items, typeof(UnityScript.Lang.Array));
+                    object element = ((UnityScript.Lang.Array)items)[(int)index];
+                    Type elementType = UnityScript.Lang.UnityRuntimeServices.GetTypeOf(element);
+                    if (elementType.IsArray)
+                    {
+                        object arrayValue = element;
+                        if (!(element is UnityScript.Lang.Array))
+                            arrayValue = Boo.Lang.Runtime.RuntimeServices.Coerce(arrayValue, typeof(UnityScript.Lang.Array));
+                        encode(rv, (UnityScript.Lang.Array)arrayValue, depth);
+                    }
+                    else
+                    {
+                        string elementTypeName = elementType.Name.ToLower();
+                        if (elementTypeName == "array")
+                        {
+                            object arrayValue = element;
+                            if (!(element is UnityScript.Lang.Array))
+                                arrayValue = Boo.Lang.Runtime.RuntimeServices.Coerce(arrayValue, typeof(UnityScript.Lang.Array));
+                            encode(rv, (UnityScript.Lang.Array)arrayValue, depth);
+                        }
+                        else
+                        if (elementTypeName == "string")
+                        {
+                            object stringValue = element;
+                            if (!(element is string))
+                                stringValue = Boo.Lang.Runtime.RuntimeServices.Coerce(stringValue, typeof(string));
+                            encode(rv, (string)stringValue, depth);
+                        }
+                        else
+                        if (elementTypeName == "int32" || elementTypeName == "int64")
+                        {
+                            encode(rv, Boo.Lang.Runtime.RuntimeServices.UnboxInt64(element), depth);
+                        }
+                        else
+                        if (elementTypeName == "single" || elementTypeName == "float")
+                        {
+                            encode(rv, Boo.Lang.Runtime.RuntimeServices.UnboxSingle(element), depth);
+                        }
+                        else
+                        if (elementTypeName == "double")
+                        {
+                            encode(rv, Boo.Lang.Runtime.RuntimeServices.UnboxDouble(element), depth);
+                        }
+                        else
+                        if (elementTypeName == "hashtable" || elementTypeName == "hash")
+                        {
+                            object hashValue = element;
+                            if (!(element is Boo.Lang.Hash))
+                                hashValue = Boo.Lang.Runtime.RuntimeServices.Coerce(hashValue, typeof(Boo.Lang.Hash));
+                            encode(rv, (Boo.Lang.Hash)hashValue, depth);
+                        }
+                    }
+
+                    index = (uint)((int)index + 1L);
+                }
+            }
+        }
+
+        return rv;
+    }
+
+    protected virtual void encode(UnityScript.Lang.Array rv, long mix, int depth)
+    {
+        encode(rv, (object)mix, depth);
+    }
+
+    protected virtual void encode(UnityScript.Lang.Array rv, int mix, int depth)
+    {
+        encode(rv, (object)mix, depth);
+    }
+
+    protected virtual void encode(UnityScript.Lang.Array rv, string mix, int depth)
+    {
+        encode(rv, (object)mix, depth);
+    }
+
+    protected virtual void encode(UnityScript.Lang.Array rv, UnityScript.Lang.Array mix, int depth)
+    {
+        encode(rv, (object)mix, depth);
+    }
+
+    protected virtual void encode(UnityScript.Lang.Array rv, double mix, int depth)
+    {
+        encode(rv, (object)mix, depth);
+    }
+
+    protected virtual void encode(UnityScript.Lang.Array rv, float mix, int depth)
+    {
+        encode(rv, (object)mix, depth);
+    }
+
+    protected virtual void encode(UnityScript.Lang.Array rv, Boo.Lang.Hash mix, int depth)
+    {
+        encode(rv, (object)mix, depth);
+    }
+
+    protected virtual void encode(UnityScript.Lang.Array rv, Hashtable mix, int depth)
+    {
+        encode(rv, (object)mix, depth);
+    }
+
+    private int getType()
+    {
+        UnityScript.Lang.Array buffer = _buf;
+        object next = buffer[_idx + 1];
+
+        int result;
+        if (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(next) >= 224L ||
+            Boo.Lang.Runtime.RuntimeServices.UnboxInt64(next) < 192L)
+        {
+            result = 0;
+        }
+        else
+        {
+            result = 1;
+        }
+
+        return result;
+    }
+
+    private object decode(object typeName)
+    {
+        if (_debug)
+        {
+            Debug.Log("=====================\nstart decode");
+            Debug.Log("=====================");
+        }
+
+        long count = 0L;
+        uint index = 0u;
+        uint end = 0u;
+        int code = 0;
+        long value = 0L;
+        long sign = 0L;
+        long exponent = 0L;
+        long mantissa = 0L;
+        ArrayList list = null;
+        StringBuilder stringBuilder = null;
+        Hashtable hashtable = null;
+        UnityScript.Lang.Array array = _buf;
+        object type = array[_idx += 1];
+        if (_debug)
+        {
+            Debug.Log("type" + type);
+        }
+
+        object result;
+        if (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(type) >= 224L)
+        {
+            result = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(type) - 256L;
+            return result;
+        }
+
+        if (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(type) < 192L)
+        {
+            if (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(type) < 128L)
+            {
+                return type;
+            }
+
+            if (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(type) < 144L)
+            {
+                value = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(type) - 128L;
+                type = 128;
+            }
+            else
+            if (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(type) < 160L)
+            {
+                value = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(type) - 144L;
+                type = 144;
+            }
+            else
+            {
+                value = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(type) - 160L;
+                type = 160;
+            }
+        }
+
+        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 192))
+        {
+            result = null;
+        }
+        else
+        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 194))
+        {
+            result = false;
+        }
+        else
+        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 195))
+        {
+            result = true;
+        }
+        else
+        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 202))
+        {
+            value = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) * 16777216L +
+                    (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 16) +
+                    (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 8) +
+                    Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]);
+            sign = value & 2147483648L;
+            exponent = (value >> 23) & 255L;
+            mantissa = value & 8388607L;
+            if ((int)value != 0 && value != 2147483648L)
+            {
+                if (exponent != 255L)
+                {
+                    result = ((int)sign == 0 ? 1 : -1) * (mantissa | 8388608L) *
+                             System.Math.Pow(2.0, exponent - 127L - 23L);
+                }
+                else
+                {
+                    result = (int)mantissa == 0
+                        ? float.PositiveInfinity
+                        : double.NaN;
+                }
+            }
+            else
+            {
+                result = 0;
+            }
+        }
+        else
+        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 203))
+        {
+            value = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) * 16777216L +
+                    (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 16) +
+                    (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 8) +
+                    Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]);
+            sign = value & 2147483648L;
+            exponent = (value >> 20) & 2047L;
+            mantissa = value & 1048575L;
+            if ((int)value != 0 && value != 2147483648L)
+            {
+                if (exponent != 2047L)
+                {
+                    value = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) * 16777216L +
+                            (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 16) +
+                            (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 8) +
+                            Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]);
+                    result = ((int)sign == 0 ? 1 : -1) *
+                             ((mantissa | 1048576L) * System.Math.Pow(2.0, exponent - 1023L - 20L) +
+                              value * System.Math.Pow(2.0, exponent - 1023L - 52L));
+                }
+                else
+                {
+                    _idx += 4;
+                    result = (int)mantissa == 0
+                        ? float.PositiveInfinity
+                        : double.NaN;
+                }
+            }
+            else
+            {
+                _idx += 4;
+                result = 0;
+            }
+        }
+        else
+        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 207))
+        {
+            value = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) * 16777216L +
+                    (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 16) +
+                    (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 8) +
+                    Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]);
+            result = value * 4294967296L +
+                     Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) * 16777216L +
+                     (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 16) +
+                     (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 8) +
+                     Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]);
+        }
+        else
+        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 206) ||
+            Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 205) ||
+            Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 204))
+        {
+            if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 206))
+            {
+                value += Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) * 16777216L +
+                         (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 16);
+            }
+
+            if (!Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 204))
+            {
+                value += Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 8;
+            }
+
+            result = value + Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]);
+        }
+        else
+        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 211))
+        {
+            value = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]);
+            if ((int)(value & 128L) != 0)
+            {
+                result = (
+                    (value ^ 255L) * 72057594037927936L +
+                    (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) ^ 255L) * 281474976710656L +
+                    (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) ^ 255L) * 1099511627776L +
+                    (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) ^ 255L) * 4294967296L +
+                    (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) ^ 255L) * 16777216L +
+                    (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) ^ 255L) * 65536L +
+                    (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) ^ 255L) * 256L +
+                    (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) ^ 255L) + 1L) * -1L;
+            }
+            else
+            {
+                result = value * 72057594037927936L +
+                         Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) * 281474976710656L +
+                         Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) * 1099511627776L +
+                         Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) * 4294967296L +
+                         Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) * 16777216L +
+                         Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) * 65536L +
+                         Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) * 256L +
+                         Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]);
+            }
+        }
+        else
+        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 210))
+        {
+            value = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) * 16777216L +
+                    (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 16) +
+                    (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 8) +
+                    Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]);
+            result = value >= 2147483648L ? value - 4294967296L : value;
+        }
+        else
+        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 209))
+        {
+            value = (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 8) +
+                    Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]);
+            result = value >= 32768L ? value - 65536L : value;
+        }
+        else
+        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 208))
+        {
+            value = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]);
+            result = value >= 128L ? value - 256L : value;
+        }
+        else
+        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 219) ||
+            Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 218) ||
+            Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 160))
+        {
+            if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 219))
+            {
+                value += Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) * 16777216L +
+                         (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 16);
+            }
+
+            if (!Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 160))
+            {
+                value += (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 8) +
+                         Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]);
+            }
+
+            stringBuilder = new StringBuilder();
+            index = (uint)_idx;
+            end = (uint)((int)index + value);
+            while ((int)index < (int)end)
+            {
+                index = (uint)((int)index + 1L);
+                code = Boo.Lang.Runtime.RuntimeServices.UnboxInt32(array[(int)index]);
+                long charCode;
+                if (code < 128)
+                {
+                    charCode = code;
+                }
+                else if (code < 224)
+                {
+                    charCode = (code & 31) << 6;
+                    index = (uint)((int)index + 1L);
+                    charCode |= Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[(int)index]) & 63L;
+                }
+                else
+                {
+                    charCode = (code & 15) << 12;
+                    index = (uint)((int)index + 1L);
+                    charCode |= (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[(int)index]) & 63L) << 6;
+                    index = (uint)((int)index + 1L);
+                    charCode |= Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[(int)index]) & 63L;
+                }
+
+                stringBuilder.Append(System.Convert.ToChar(charCode));
+            }
+
+            _idx = (int)index;
+            result = stringBuilder.ToString();
+        }
+        else
+        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 223) ||
+            Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 222) ||
+            Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 128))
+        {
+            if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 223))
+            {
+                value += Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) * 16777216L +
+                         (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 16);
+            }
+
+            if (!Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 128))
+            {
+                value += (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 8) +
+                         Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]);
+            }
+
+            if (_decodeDepth + 1 >= _MAX_DEPTH)
+            {
+                _error = true;
+                return null;
+            }
+
+            _decodeDepth++;
+            hashtable = new Hashtable();
+
+            while ((int)value-- != 0 && !_error)
+            {
+                count = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) - 160L;
+                stringBuilder = new StringBuilder();
+                index = (uint)_idx;
+                end = (uint)((int)index + count);
+                while ((int)index < (int)end)
+                {
+                    index = (uint)((int)index + 1L);
+                    code = Boo.Lang.Runtime.RuntimeServices.UnboxInt32(array[(int)index]);
+                    stringBuilder.Append(System.Convert.ToChar(code >= 128
+                        ? code >= 224
+                            ? ((code & 15) << 12) |
+                              ((Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[(int)++index]) & 63L) << 6) |
+                              (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[(int)++index]) & 63L)
+                            : ((code & 31) << 6) |
+                              (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[(int)++index]) & 63L)
+                        : code));
+                }
+
+                _idx = (int)index;
+                if (_debug)
+                {
+                    Debug.Log(stringBuilder.ToString());
+                    Debug.Log(_buf);
+                    Debug.Log(_idx);
+                }
+
+                hashtable.Add(stringBuilder.ToString(), decode());
+            }
+
+            _decodeDepth--;
+            result = hashtable;
+        }
+        else
+        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 221) ||
+            Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 220) ||
+            Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 144))
+        {
+            if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 221))
+            {
+                value += Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) * 16777216L +
+                         (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 16);
+            }
+
+            if (!Boo.Lang.Runtime.RuntimeServices.EqualityOperator(type, 144))
+            {
+                value += (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 8) +
+                         Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]);
+            }
+
+            if (_decodeDepth + 1 >= _MAX_DEPTH)
+            {
+                _error = true;
+                return null;
+            }
+
+            _decodeDepth++;
+            list = new ArrayList();
+
+            while ((int)value-- != 0 && !_error)
+            {
+                list.Add(decode());
+            }
+
+            _decodeDepth--;
+            result = list;
+        }
+        else
+        {
+            result = null;
+        }
+
+        return result;
+    }
+
+    private object decode(Boo.Lang.Hash type)
+    {
+        return decode((object)type);
+    }
+
+    private object decode(UnityScript.Lang.Array type)
+    {
+        return decode((object)type);
+    }
+
+    private object decode(int type)
+    {
+        return decode((object)type);
+    }
+
+    private object decode(string type)
+    {
+        return decode((object)type);
+    }
+
+    private object decode()
+    {
+        return decode((object)"null");
+    }
+
+    public virtual string byteArrayToByteString(UnityScript.Lang.Array byteArray)
+    {
+        UnityScript.Lang.Array array = new UnityScript.Lang.Array();
+        int index = 0;
+        int length = byteArray.length;
+        Boo.Lang.Hash table = _num2bin;
+        while (index < length)
+        {
+            array[index] = table[byteArray[index]];
+            index++;
+        }
+
+        return array.join(string.Empty);
+    }
+
+    private UnityScript.Lang.Array toByteArray(object data)
+    {
+        UnityScript.Lang.Array array = new UnityScript.Lang.Array();
+        Boo.Lang.Hash table = _bin2num;
+        object text = data;
+        if (!(data is string))
+            text = Boo.Lang.Runtime.RuntimeServices.Coerce(text, typeof(string));
+        char[] separators = new char[1];
+        separators[0] = default(char);
+        string[] parts = ((string)text).Split(separators);
+        int index = -1;
+
+        int count = parts.Length;
+        int remaining = count % 8;
+        while (remaining-- != 0)
+        {
+            index++;
+            array[index] = table[parts[index]];
+        }
+
+        remaining = count >> 3;
+        while (remaining-- != 0)
+        {
+            array.push(
+                table[parts[++index]],
+                table[parts[++index]],
+                table[parts[++index]],
+                table[parts[++index]],
+                table[parts[++index]],
+                table[parts[++index]],
+                table[parts[++index]],
+                table[parts[++index]]);
+        }
+
+        return array;
+    }
+
+    public virtual void init()
+    {
+        Boo.Lang.Builtins.print("123123");
+    }
+
+    public virtual long moveRight(long x, long y)
+    {
+        long num = 2147483647L;
+        for (int i = 0; i < y; i++)
+        {
+            x >>= 1;
+            x &= num;
+        }
+
+        return x;
+    }
+
+    public Boo.Lang.Hash _bin2num;
+    public Boo.Lang.Hash _num2bin;
+    public UnityScript.Lang.Array _buf;
+    public int _idx;
+    public bool _debug;
+    public bool _error;
+    public int _MAX_DEPTH;
+    [NonSerialized]
+    private int _decodeDepth;
+    [NonSerialized]
+    public static bool _init;
+    [NonSerialized]
+    public static MessagePack _instance;
+}
