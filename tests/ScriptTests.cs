@@ -17,7 +17,7 @@ public class ScriptTests
         Engine.Frame(new KeyCode[0], null, 0);
     }
 
-    private static string Printed(Action action)
+    internal static string Printed(Action action)
     {
         TextWriter console = Console.Out;
         StringWriter output = new StringWriter();

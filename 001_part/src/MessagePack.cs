@@ -12,6 +12,11 @@ public class MessagePack
         _num2bin = new Boo.Lang.Hash();
         _buf = new UnityScript.Lang.Array();
         _MAX_DEPTH = 512;
+        for (int i = 0; i < 256; i++)
+        {
+            _num2bin[i] = ((char)i).ToString();
+            _bin2num[((char)i).ToString()] = i;
+        }
     }
 
     public virtual object pack(object data, bool toString)
@@ -49,7 +54,7 @@ public class MessagePack
     {
         object buffer;
 
-        if (UnityScript.Lang.UnityRuntimeServices.GetTypeOf(data).Name == "string")
+        if (UnityScript.Lang.UnityRuntimeServices.GetTypeOf(data).Name.ToLower() == "string")
         {
             buffer = toByteArray(data);
         }
@@ -140,7 +145,7 @@ public class MessagePack
                     }
                     else
                     {
-                        high = (long)Mathf.Floor((float)(Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) / 4294967296L));
+                        high = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) >> 32;
                         low = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) & 4294967295L;
                         rv.push(0xD3, high >> 24 & 0xFFL, high >> 16 & 0xFFL, high >> 8 & 0xFFL, high & 0xFFL, low >> 24 & 0xFFL, low >> 16 & 0xFFL, low >> 8 & 0xFFL, low & 0xFFL);
                     }
@@ -167,7 +172,7 @@ public class MessagePack
                 }
                 else
                 {
-                    high = (long)Mathf.Floor((float)(Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) / 4294967296L));
+                    high = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) >> 32;
                     low = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(mix) & 4294967295L;
                     rv.push(0xCF, moveRight(high, 24L) & 0xFFL, high >> 16 & 0xFFL, high >> 8 & 0xFFL, high & 0xFFL, low >> 24 & 0xFFL, low >> 16 & 0xFFL, low >> 8 & 0xFFL, low & 0xFFL);
                 }
@@ -315,6 +320,11 @@ public class MessagePack
                                 hashValue = Boo.Lang.Runtime.RuntimeServices.Coerce(hashValue, typeof(Boo.Lang.Hash));
                             encode(rv, (Boo.Lang.Hash)hashValue, depth);
                         }
+                        else
+                        if (valueTypeName == "boolean")
+                        {
+                            encode(rv, value, depth);
+                        }
                     }
                 }
 
@@ -412,6 +422,11 @@ public class MessagePack
                             if (!(element is Boo.Lang.Hash))
                                 hashValue = Boo.Lang.Runtime.RuntimeServices.Coerce(hashValue, typeof(Boo.Lang.Hash));
                             encode(rv, (Boo.Lang.Hash)hashValue, depth);
+                        }
+                        else
+                        if (elementTypeName == "boolean")
+                        {
+                            encode(rv, element, depth);
                         }
                     }
 
@@ -885,7 +900,7 @@ public class MessagePack
         Boo.Lang.Hash table = _num2bin;
         while (index < length)
         {
-            array[index] = table[byteArray[index]];
+            array[index] = table[Boo.Lang.Runtime.RuntimeServices.UnboxInt32(byteArray[index])];
             index++;
         }
 
@@ -899,9 +914,7 @@ public class MessagePack
         object text = data;
         if (!(data is string))
             text = Boo.Lang.Runtime.RuntimeServices.Coerce(text, typeof(string));
-        char[] separators = new char[1];
-        separators[0] = default(char);
-        string[] parts = ((string)text).Split(separators);
+        string[] parts = System.Array.ConvertAll(((string)text).ToCharArray(), character => character.ToString());
         int index = -1;
 
         int count = parts.Length;
