@@ -66,14 +66,12 @@ public class ScriptTests
         }
     }
 
-    private static FireParticles4 FireScene()
+    private static void FireScene()
     {
         Camera.main = new Camera { position = new Vector3(0, 10, 0) };
         GameObject player = new GameObject("player");
         Engine.scene.Add(player);
-        FireParticles4 fire = player.AddComponent<FireParticles4>();
-        fire.ParticleA = new GameObject("ParticleA");
-        return fire;
+        player.AddComponent<FireParticles4>().ParticleA = new GameObject("ParticleA");
     }
 
     private static GameObject[] Fires() => Engine.scene.Where(gameObject => gameObject.name == "ParticleA").ToArray();
