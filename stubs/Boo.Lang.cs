@@ -10,10 +10,6 @@ namespace Boo.Lang
         public Hash()
         {
         }
-
-        public Hash(IDictionary dictionary) : base(dictionary)
-        {
-        }
     }
 
     public static class Builtins
@@ -52,10 +48,6 @@ namespace Boo.Lang.Runtime
                 return Convert.ToString(value);
             if (toType == typeof(UnityScript.Lang.Array))
                 return new UnityScript.Lang.Array((IEnumerable)value);
-            if (toType == typeof(Hash))
-                return new Hash((IDictionary)value);
-            if (toType == typeof(Hashtable))
-                return new Hashtable((IDictionary)value);
             return Convert.ChangeType(value, toType);
         }
 

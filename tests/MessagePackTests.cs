@@ -39,12 +39,28 @@ public class MessagePackTests
     }
 
     [Fact]
-    public void NestedMapsAndArraysHoldingBoolsUnpackToThemselves()
+    public void NestedMapsAndArraysHoldingBoolsNilsAndLongKeysUnpackToThemselves()
     {
         Boo.Lang.Hash inner = new Boo.Lang.Hash { { "ok", false }, { "big", 70000 } };
-        Hashtable map = new Hashtable { { "a", 1 }, { "e", true }, { "list", List(true, "s", -5, inner) }, { "inner", inner } };
-        Assert.Equal("{a: 1, e: true, inner: {big: 70000, ok: false}, list: [true, \"s\", -5, {big: 70000, ok: false}]}",
+        string longKey = new string('k', 40), hugeKey = new string('m', 70000);
+        Hashtable map = new Hashtable { { "a", 1 }, { "e", true }, { "none", null }, { longKey, "v" }, { hugeKey, 0 },
+            { "list", List(true, null, "s", -5, inner, new Hashtable { { "p", 2 } }) }, { "inner", inner } };
+        Assert.Equal("{a: 1, e: true, inner: {big: 70000, ok: false}, " + longKey + ": \"v\", " +
+            "list: [true, nil, \"s\", -5, {big: 70000, ok: false}, {p: 2}], " + hugeKey + ": 0, none: nil}",
             Show(codec.unpack(codec.pack(map))));
+    }
+
+    [Fact]
+    public void AValueOfATypeTheCodecCannotWriteGivesNull()
+    {
+        Assert.Null(codec.pack(new Hashtable { { "letter", 'c' } }));
+    }
+
+    [Fact]
+    public void InfinitiesUnpackWithTheirSign()
+    {
+        Assert.Equal(double.NegativeInfinity, Convert.ToDouble(codec.unpack(List(0xCA, 0xFF, 0x80, 0, 0))));
+        Assert.Equal(double.NegativeInfinity, Convert.ToDouble(codec.unpack(List(0xCB, 0xFF, 0xF0, 0, 0, 0, 0, 0, 0))));
     }
 
     [Fact]

@@ -260,7 +260,7 @@ public class MessagePack
                     UnityScript.Lang.UnityRuntimeServices.Update(enumerator, entry);
                     object value = ((DictionaryEntry)entry).Value;
                     UnityScript.Lang.UnityRuntimeServices.Update(enumerator, entry);
-                    Type valueType = UnityScript.Lang.UnityRuntimeServices.GetTypeOf(value);
+                    Type valueType = UnityScript.Lang.UnityRuntimeServices.GetTypeOf(value) ?? typeof(object);
                     if (_debug)
                         Debug.Log("value type" + valueType.Name);
                     if (valueType.IsArray)
@@ -321,7 +321,6 @@ public class MessagePack
                             encode(rv, (Boo.Lang.Hash)hashValue, depth);
                         }
                         else
-                        if (valueTypeName == "boolean")
                         {
                             encode(rv, value, depth);
                         }
@@ -374,7 +373,7 @@ public class MessagePack
                     if (!(mix is UnityScript.Lang.Array))
                         items = Boo.Lang.Runtime.RuntimeServices.Coerce(items, typeof(UnityScript.Lang.Array));
                     object element = ((UnityScript.Lang.Array)items)[(int)index];
-                    Type elementType = UnityScript.Lang.UnityRuntimeServices.GetTypeOf(element);
+                    Type elementType = UnityScript.Lang.UnityRuntimeServices.GetTypeOf(element) ?? typeof(object);
                     if (elementType.IsArray)
                     {
                         object arrayValue = element;
@@ -419,12 +418,11 @@ public class MessagePack
                         if (elementTypeName == "hashtable" || elementTypeName == "hash")
                         {
                             object hashValue = element;
-                            if (!(element is Boo.Lang.Hash))
-                                hashValue = Boo.Lang.Runtime.RuntimeServices.Coerce(hashValue, typeof(Boo.Lang.Hash));
-                            encode(rv, (Boo.Lang.Hash)hashValue, depth);
+                            if (!(element is Hashtable))
+                                hashValue = Boo.Lang.Runtime.RuntimeServices.Coerce(hashValue, typeof(Hashtable));
+                            encode(rv, (Hashtable)hashValue, depth);
                         }
                         else
-                        if (elementTypeName == "boolean")
                         {
                             encode(rv, element, depth);
                         }
@@ -432,6 +430,10 @@ public class MessagePack
 
                     index = (uint)((int)index + 1L);
                 }
+            }
+            else
+            {
+                _error = true;
             }
         }
 
@@ -589,7 +591,7 @@ public class MessagePack
                 else
                 {
                     result = (int)mantissa == 0
-                        ? float.PositiveInfinity
+                        ? (int)sign == 0 ? float.PositiveInfinity : float.NegativeInfinity
                         : double.NaN;
                 }
             }
@@ -624,7 +626,7 @@ public class MessagePack
                 {
                     _idx += 4;
                     result = (int)mantissa == 0
-                        ? float.PositiveInfinity
+                        ? (int)sign == 0 ? float.PositiveInfinity : float.NegativeInfinity
                         : double.NaN;
                 }
             }
@@ -793,7 +795,24 @@ public class MessagePack
 
             while ((int)value-- != 0 && !_error)
             {
-                count = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) - 160L;
+                count = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]);
+                if (count == 219L)
+                {
+                    count = Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) * 16777216L +
+                            (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 16) +
+                            (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 8) +
+                            Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]);
+                }
+                else
+                if (count == 218L)
+                {
+                    count = (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]) << 8) +
+                            Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[_idx += 1]);
+                }
+                else
+                {
+                    count -= 160L;
+                }
                 stringBuilder = new StringBuilder();
                 index = (uint)_idx;
                 end = (uint)((int)index + count);
