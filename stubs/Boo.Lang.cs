@@ -7,9 +7,6 @@ namespace Boo.Lang
     // MessagePack tells maps by their type's name, so the class stays "Hash".
     public class Hash : Hashtable
     {
-        public Hash()
-        {
-        }
     }
 
     public static class Builtins

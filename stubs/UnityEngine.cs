@@ -180,11 +180,6 @@ namespace UnityEngine
             Console.WriteLine(message);
         }
     }
-
-    public static class Mathf
-    {
-        public static float Floor(float f) => MathF.Floor(f);
-    }
 }
 
 namespace UnityEngine.UI
