@@ -16,23 +16,19 @@ public class InputManager : UnityEngine.MonoBehaviour
     /// </summary>
     public static bool isKeyDownEnter (){
         // Confirm counts as pressed if any of gamepad button 0, keypad Enter, Return, Space or
-        // LineFeed went down this frame; false only when all five did not.
-        if( !UnityEngine.Input.GetKeyDown (KeyCode.JoystickButton0) ) { if( !UnityEngine.Input.GetKeyDown (KeyCode.KeypadEnter) ) { if( !UnityEngine.Input.GetKeyDown (KeyCode.Return) ) { if( !UnityEngine.Input.GetKeyDown (KeyCode.Space) ) { if( !UnityEngine.Input.GetKeyDown (KeyCode.LineFeed) ) {  return (false); } } } } };
-		return (true);
+        // LineFeed went down this frame.
+        return UnityEngine.Input.GetKeyDown (KeyCode.JoystickButton0) || UnityEngine.Input.GetKeyDown (KeyCode.KeypadEnter) || UnityEngine.Input.GetKeyDown (KeyCode.Return) || UnityEngine.Input.GetKeyDown (KeyCode.Space) || UnityEngine.Input.GetKeyDown (KeyCode.LineFeed);
     }
 
     public static bool isKeyUpEnter (){
         // Same five keys as isKeyDownEnter, so the release check pairs with the press check for
         // any of them.
-        if( !UnityEngine.Input.GetKeyUp (KeyCode.JoystickButton0) ) { if( !UnityEngine.Input.GetKeyUp (KeyCode.KeypadEnter) ) { if( !UnityEngine.Input.GetKeyUp (KeyCode.Return) ) { if( !UnityEngine.Input.GetKeyUp (KeyCode.Space) ) { if( !UnityEngine.Input.GetKeyUp (KeyCode.LineFeed) ) {  return (false); } } } } } ;
-		return (true);
+        return UnityEngine.Input.GetKeyUp (KeyCode.JoystickButton0) || UnityEngine.Input.GetKeyUp (KeyCode.KeypadEnter) || UnityEngine.Input.GetKeyUp (KeyCode.Return) || UnityEngine.Input.GetKeyUp (KeyCode.Space) || UnityEngine.Input.GetKeyUp (KeyCode.LineFeed);
     }
 
     public static bool isKeyPressEnter (){
-        // Holding any one of the five confirm keys is enough; the nesting returns false only when
-        // none is held.
-        if( !UnityEngine.Input.GetKey (KeyCode.JoystickButton0) ) { if( !UnityEngine.Input.GetKey (KeyCode.KeypadEnter) ) { if( !UnityEngine.Input.GetKey (KeyCode.Return) ) { if( !UnityEngine.Input.GetKey (KeyCode.Space) ) { if( !UnityEngine.Input.GetKey (KeyCode.LineFeed) ) { return (false); } } } } } ;
-		return (true);
+        // Holding any one of the five confirm keys is enough.
+        return UnityEngine.Input.GetKey (KeyCode.JoystickButton0) || UnityEngine.Input.GetKey (KeyCode.KeypadEnter) || UnityEngine.Input.GetKey (KeyCode.Return) || UnityEngine.Input.GetKey (KeyCode.Space) || UnityEngine.Input.GetKey (KeyCode.LineFeed);
     }
 
     public static bool isKeyDownLeft (){
@@ -86,18 +82,15 @@ public class InputManager : UnityEngine.MonoBehaviour
     public static bool isKeyDownMenu () {
 		// Menu fires on the Menu key, Home or LeftControl, so LeftControl cannot be bound to
 		// another action without also opening the menu.
-		if( !UnityEngine.Input.GetKeyDown (KeyCode.Menu) )  { if( !UnityEngine.Input.GetKeyDown (KeyCode.Home) ) { if( !UnityEngine.Input.GetKeyDown (KeyCode.LeftControl) ) { return (false); } } }
-		return (true);
+		return UnityEngine.Input.GetKeyDown (KeyCode.Menu) || UnityEngine.Input.GetKeyDown (KeyCode.Home) || UnityEngine.Input.GetKeyDown (KeyCode.LeftControl);
     }
 
     public static bool isKeyUpMenu (){
-        if( !UnityEngine.Input.GetKeyUp (KeyCode.Menu) ) { if( !UnityEngine.Input.GetKeyUp (KeyCode.Home) ) { if( !UnityEngine.Input.GetKeyUp (KeyCode.LeftControl) ) {  return (false); } } }
-		return (true);
+        return UnityEngine.Input.GetKeyUp (KeyCode.Menu) || UnityEngine.Input.GetKeyUp (KeyCode.Home) || UnityEngine.Input.GetKeyUp (KeyCode.LeftControl);
     }
 
     public static bool isKeyPressMenu (){
-		if( !UnityEngine.Input.GetKey (KeyCode.Menu) ) { if( !UnityEngine.Input.GetKey (KeyCode.Home) ) { if( !UnityEngine.Input.GetKey (KeyCode.LeftControl) ) {  return (false); } } }
-		return (true);
+		return UnityEngine.Input.GetKey (KeyCode.Menu) || UnityEngine.Input.GetKey (KeyCode.Home) || UnityEngine.Input.GetKey (KeyCode.LeftControl);
     }
 
     /// <summary>
