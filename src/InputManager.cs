@@ -16,7 +16,7 @@ public class InputManager : UnityEngine.MonoBehaviour
     /// </summary>
     public static bool isKeyDownEnter (){
         // Confirm counts as pressed if any of gamepad button 0, keypad Enter, Return, Space or
-        // LineFeed went down this frame.
+        // LineFeed went down this frame; false only when all five did not.
         return UnityEngine.Input.GetKeyDown (KeyCode.JoystickButton0) || UnityEngine.Input.GetKeyDown (KeyCode.KeypadEnter) || UnityEngine.Input.GetKeyDown (KeyCode.Return) || UnityEngine.Input.GetKeyDown (KeyCode.Space) || UnityEngine.Input.GetKeyDown (KeyCode.LineFeed);
     }
 
@@ -27,7 +27,8 @@ public class InputManager : UnityEngine.MonoBehaviour
     }
 
     public static bool isKeyPressEnter (){
-        // Holding any one of the five confirm keys is enough.
+        // Holding any one of the five confirm keys is enough; the chain returns false only when
+        // none is held.
         return UnityEngine.Input.GetKey (KeyCode.JoystickButton0) || UnityEngine.Input.GetKey (KeyCode.KeypadEnter) || UnityEngine.Input.GetKey (KeyCode.Return) || UnityEngine.Input.GetKey (KeyCode.Space) || UnityEngine.Input.GetKey (KeyCode.LineFeed);
     }
 
