@@ -83,8 +83,8 @@ public class MessagePack
         }
 
         long count = 0L;
-        uint index = 0u;
-        uint length = 0u;
+        int index = 0;
+        int length = 0;
         int code = 0;
         int start = 0;
         long high = 0L;
@@ -185,20 +185,14 @@ public class MessagePack
             else
             if (text == "string")
             {
-                object stringValue = mix;
-                if (!(mix is string))
-                    stringValue = Boo.Lang.Runtime.RuntimeServices.Coerce(stringValue, typeof(string));
-                length = (uint)((string)stringValue).Length;
+                length = ((string)mix).Length;
                 start = rv.length;
                 rv.push(0);
-                index = 0u;
+                index = 0;
 
-                while ((int)index < (int)length)
+                while (index < length)
                 {
-                    object characters = mix;
-                    if (!(mix is string))
-                        characters = Boo.Lang.Runtime.RuntimeServices.Coerce(characters, typeof(string));
-                    code = ((string)characters)[(int)index];
+                    code = ((string)mix)[index];
                     if (code < 128)
                     {
                         rv.push(code & 0x7F);
@@ -214,7 +208,7 @@ public class MessagePack
                         rv.push(code >> 12 & 0xF | 0xE0, code >> 6 & 0x3F | 0x80, code & 0x3F | 0x80);
                     }
 
-                    index = (uint)((int)index + 1L);
+                    index++;
                 }
 
                 count = rv.length - start - 1;
@@ -276,18 +270,12 @@ public class MessagePack
 
                         if (valueTypeName == "array")
                         {
-                            object arrayValue = value;
-                            if (!(value is UnityScript.Lang.Array))
-                                arrayValue = Boo.Lang.Runtime.RuntimeServices.Coerce(arrayValue, typeof(UnityScript.Lang.Array));
-                            encode(rv, (UnityScript.Lang.Array)arrayValue, depth);
+                            encode(rv, (UnityScript.Lang.Array)value, depth);
                         }
                         else
                         if (valueTypeName == "string")
                         {
-                            object stringValue = value;
-                            if (!(value is string))
-                                stringValue = Boo.Lang.Runtime.RuntimeServices.Coerce(stringValue, typeof(string));
-                            encode(rv, (string)stringValue, depth);
+                            encode(rv, (string)value, depth);
                         }
                         else
                         if (valueTypeName == "int32" || valueTypeName == "int64")
@@ -307,18 +295,12 @@ public class MessagePack
                         else
                         if (valueTypeName == "hashtable")
                         {
-                            object tableValue = value;
-                            if (!(value is Hashtable))
-                                tableValue = Boo.Lang.Runtime.RuntimeServices.Coerce(tableValue, typeof(Hashtable));
-                            encode(rv, (Hashtable)tableValue, depth);
+                            encode(rv, (Hashtable)value, depth);
                         }
                         else
                         if (valueTypeName == "hash")
                         {
-                            object hashValue = value;
-                            if (!(value is Boo.Lang.Hash))
-                                hashValue = Boo.Lang.Runtime.RuntimeServices.Coerce(hashValue, typeof(Boo.Lang.Hash));
-                            encode(rv, (Boo.Lang.Hash)hashValue, depth);
+                            encode(rv, (Boo.Lang.Hash)value, depth);
                         }
                         else
                         {
@@ -347,10 +329,7 @@ public class MessagePack
             {
                 if (_debug)
                     Debug.Log("type array");
-                object list = mix;
-                if (!(mix is UnityScript.Lang.Array))
-                    list = Boo.Lang.Runtime.RuntimeServices.Coerce(list, typeof(UnityScript.Lang.Array));
-                count = ((UnityScript.Lang.Array)list).length;
+                count = ((UnityScript.Lang.Array)mix).length;
                 if (count < 16L)
                 {
                     rv.Push(0x90L + count);
@@ -366,13 +345,10 @@ public class MessagePack
                     rv.Push(0xDD, count >> 24, count >> 16 & 0xFFL, count >> 8 & 0xFFL, count & 0xFFL);
                 }
 
-                index = 0u;
-                while ((int)index < count)
+                index = 0;
+                while (index < count)
                 {
-                    object items = mix;
-                    if (!(mix is UnityScript.Lang.Array))
-                        items = Boo.Lang.Runtime.RuntimeServices.Coerce(items, typeof(UnityScript.Lang.Array));
-                    object element = ((UnityScript.Lang.Array)items)[(int)index];
+                    object element = ((UnityScript.Lang.Array)mix)[index];
                     Type elementType = UnityScript.Lang.UnityRuntimeServices.GetTypeOf(element) ?? typeof(object);
                     if (elementType.IsArray)
                     {
@@ -386,18 +362,12 @@ public class MessagePack
                         string elementTypeName = elementType.Name.ToLower();
                         if (elementTypeName == "array")
                         {
-                            object arrayValue = element;
-                            if (!(element is UnityScript.Lang.Array))
-                                arrayValue = Boo.Lang.Runtime.RuntimeServices.Coerce(arrayValue, typeof(UnityScript.Lang.Array));
-                            encode(rv, (UnityScript.Lang.Array)arrayValue, depth);
+                            encode(rv, (UnityScript.Lang.Array)element, depth);
                         }
                         else
                         if (elementTypeName == "string")
                         {
-                            object stringValue = element;
-                            if (!(element is string))
-                                stringValue = Boo.Lang.Runtime.RuntimeServices.Coerce(stringValue, typeof(string));
-                            encode(rv, (string)stringValue, depth);
+                            encode(rv, (string)element, depth);
                         }
                         else
                         if (elementTypeName == "int32" || elementTypeName == "int64")
@@ -417,10 +387,7 @@ public class MessagePack
                         else
                         if (elementTypeName == "hashtable" || elementTypeName == "hash")
                         {
-                            object hashValue = element;
-                            if (!(element is Hashtable))
-                                hashValue = Boo.Lang.Runtime.RuntimeServices.Coerce(hashValue, typeof(Hashtable));
-                            encode(rv, (Hashtable)hashValue, depth);
+                            encode(rv, (Hashtable)element, depth);
                         }
                         else
                         {
@@ -428,7 +395,7 @@ public class MessagePack
                         }
                     }
 
-                    index = (uint)((int)index + 1L);
+                    index++;
                 }
             }
             else
@@ -508,8 +475,8 @@ public class MessagePack
         }
 
         long count = 0L;
-        uint index = 0u;
-        uint end = 0u;
+        int index = 0;
+        int end = 0;
         int code = 0;
         long value = 0L;
         long sign = 0L;
@@ -735,12 +702,12 @@ public class MessagePack
             }
 
             stringBuilder = new StringBuilder();
-            index = (uint)_idx;
-            end = (uint)((int)index + value);
-            while ((int)index < (int)end)
+            index = _idx;
+            end = (int)(index + value);
+            while (index < end)
             {
-                index = (uint)((int)index + 1L);
-                code = Boo.Lang.Runtime.RuntimeServices.UnboxInt32(array[(int)index]);
+                index++;
+                code = Boo.Lang.Runtime.RuntimeServices.UnboxInt32(array[index]);
                 long charCode;
                 if (code < 128)
                 {
@@ -749,22 +716,22 @@ public class MessagePack
                 else if (code < 224)
                 {
                     charCode = (code & 31) << 6;
-                    index = (uint)((int)index + 1L);
-                    charCode |= Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[(int)index]) & 63L;
+                    index++;
+                    charCode |= Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[index]) & 63L;
                 }
                 else
                 {
                     charCode = (code & 15) << 12;
-                    index = (uint)((int)index + 1L);
-                    charCode |= (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[(int)index]) & 63L) << 6;
-                    index = (uint)((int)index + 1L);
-                    charCode |= Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[(int)index]) & 63L;
+                    index++;
+                    charCode |= (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[index]) & 63L) << 6;
+                    index++;
+                    charCode |= Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[index]) & 63L;
                 }
 
                 stringBuilder.Append(System.Convert.ToChar(charCode));
             }
 
-            _idx = (int)index;
+            _idx = index;
             result = stringBuilder.ToString();
         }
         else
@@ -814,23 +781,23 @@ public class MessagePack
                     count -= 160L;
                 }
                 stringBuilder = new StringBuilder();
-                index = (uint)_idx;
-                end = (uint)((int)index + count);
-                while ((int)index < (int)end)
+                index = _idx;
+                end = (int)(index + count);
+                while (index < end)
                 {
-                    index = (uint)((int)index + 1L);
-                    code = Boo.Lang.Runtime.RuntimeServices.UnboxInt32(array[(int)index]);
+                    index++;
+                    code = Boo.Lang.Runtime.RuntimeServices.UnboxInt32(array[index]);
                     stringBuilder.Append(System.Convert.ToChar(code >= 128
                         ? code >= 224
                             ? ((code & 15) << 12) |
-                              ((Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[(int)++index]) & 63L) << 6) |
-                              (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[(int)++index]) & 63L)
+                              ((Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[++index]) & 63L) << 6) |
+                              (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[++index]) & 63L)
                             : ((code & 31) << 6) |
-                              (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[(int)++index]) & 63L)
+                              (Boo.Lang.Runtime.RuntimeServices.UnboxInt64(array[++index]) & 63L)
                         : code));
                 }
 
-                _idx = (int)index;
+                _idx = index;
                 if (_debug)
                 {
                     Debug.Log(stringBuilder.ToString());
@@ -930,10 +897,7 @@ public class MessagePack
     {
         UnityScript.Lang.Array array = new UnityScript.Lang.Array();
         Boo.Lang.Hash table = _bin2num;
-        object text = data;
-        if (!(data is string))
-            text = Boo.Lang.Runtime.RuntimeServices.Coerce(text, typeof(string));
-        string[] parts = System.Array.ConvertAll(((string)text).ToCharArray(), character => character.ToString());
+        string[] parts = System.Array.ConvertAll(((string)data).ToCharArray(), character => character.ToString());
         int index = -1;
 
         int count = parts.Length;
